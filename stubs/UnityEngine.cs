@@ -79,9 +79,9 @@ namespace UnityEngine
     }
 
     [AttributeUsage(AttributeTargets.Class)]
-    public class DefaultExecutionOrder : Attribute
+    public class DefaultExecutionOrderAttribute : Attribute
     {
-        public DefaultExecutionOrder(int order) { this.order = order; }
+        public DefaultExecutionOrderAttribute(int order) { this.order = order; }
         public int order { get; }
     }
 
@@ -98,7 +98,7 @@ namespace UnityEngine
             Time.frameCount++;
             Time.unscaledTime += unscaledDelta;
             var all = Object.Live.OfType<MonoBehaviour>()
-                .OrderBy(b => b.GetType().GetCustomAttribute<DefaultExecutionOrder>()?.order ?? 0).ToList();
+                .OrderBy(b => b.GetType().GetCustomAttribute<DefaultExecutionOrderAttribute>()?.order ?? 0).ToList();
             foreach (var b in all.Where(b => !b.started)) { b.started = true; Call(b, "Start"); }
             foreach (var b in all) Call(b, "Update");
             foreach (var b in all) Call(b, "LateUpdate");
