@@ -83,8 +83,8 @@ namespace BepInEx.Bootstrap
                 Type[] types;
                 try { types = Assembly.LoadFrom(dll).GetTypes(); }
                 catch (Exception e) { Log.LogWarning($"Skipping {dll}: {e.Message}"); continue; }
-                found.AddRange(types.Where(t => typeof(BaseUnityPlugin).IsAssignableFrom(t) && t.GetCustomAttribute<BepInPlugin>() != null)
-                    .Select(t => (t, t.GetCustomAttribute<BepInPlugin>(), dll)));
+                found.AddRange(types.Where(t => typeof(BaseUnityPlugin).IsAssignableFrom(t))
+                    .Select(t => (t, t.GetCustomAttribute<BepInPlugin>(), dll)).Where(f => f.Item2 != null));
             }
 
             var manager = new GameObject();
