@@ -30,8 +30,8 @@ namespace RuneheimCore
         /// Found by reflection. If the type is absent it is null, and Write falls back to the
         /// ordinary log.
         /// </summary>
-        private static readonly Type CM = typeof(Paths).Assembly.GetType("BepInEx.ConsoleManager");
-        private static readonly MethodInfo SetColour = CM?.GetMethod("SetConsoleColor", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+        private static readonly Type ConsoleManagerType = typeof(Paths).Assembly.GetType("BepInEx.ConsoleManager");
+        private static readonly MethodInfo SetColour = ConsoleManagerType?.GetMethod("SetConsoleColor", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
 
         /// <summary>A note appended to a mod's line in the loading summary.</summary>
         public static void Note(string guid, string note) { if (!string.IsNullOrEmpty(guid)) Notes[guid] = note; }
@@ -53,9 +53,9 @@ namespace RuneheimCore
         // BepInEx shipped these as either properties or fields depending on version.
         private static object Static(string name)
         {
-            var p = CM?.GetProperty(name, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+            var p = ConsoleManagerType?.GetProperty(name, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
             if (p != null) return p.GetValue(null, null);
-            return CM?.GetField(name, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)?.GetValue(null);
+            return ConsoleManagerType?.GetField(name, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)?.GetValue(null);
         }
 
         private static TextWriter ConsoleOut()
@@ -127,7 +127,7 @@ namespace RuneheimCore
                 Blank(), Rule(), Blank(),
                 Centre(new Line().Add("R  U  N  E  H  E  I  M", ConsoleColor.Yellow)),
                 Blank(),
-                Centre(new Line().Add("Runeheim Core 1.2.1", ConsoleColor.Gray)),
+                Centre(new Line().Add(Plugin.ModName + " " + Plugin.Version, ConsoleColor.Gray)),
                 Centre(new Line().Add("loading the Runeheim mods ...", ConsoleColor.DarkGray)),
                 Rule(), Blank()
             }, LogLevel.Info);
@@ -163,8 +163,8 @@ namespace RuneheimCore
             {
                 int errors = Errors(p);
                 // No instance means the plugin did not load.
-                bool rude = p.Instance == null;
-                bool faltered = rude || errors > 0;
+                bool notLoaded = p.Instance == null;
+                bool faltered = notLoaded || errors > 0;
                 if (faltered) trouble++;
 
                 var line = new Line()
@@ -173,7 +173,7 @@ namespace RuneheimCore
                     .Add(p.Metadata.Version.ToString().PadRight(10), ConsoleColor.DarkYellow);
 
                 // Not loading outranks errors, which outrank notes.
-                if (rude) line.Add("faltered: did not load", ConsoleColor.Red);
+                if (notLoaded) line.Add("faltered: did not load", ConsoleColor.Red);
                 else if (errors > 0) line.Add($"faltered: {errors} error{(errors == 1 ? "" : "s")} while loading", ConsoleColor.Red);
                 else if (Notes.TryGetValue(p.Metadata.GUID, out string note) && !string.IsNullOrEmpty(note))
                     line.Add(note, ConsoleColor.DarkCyan);
@@ -208,7 +208,7 @@ namespace RuneheimCore
             public void LogEvent(object sender, LogEventArgs e)
             {
                 // Levels are flags: any level including Error or Fatal counts.
-                if (((int)e.Level & (int)(LogLevel.Error | LogLevel.Fatal)) == 0 || e.Source == null) return;
+                if ((e.Level & (LogLevel.Error | LogLevel.Fatal)) == 0 || e.Source == null) return;
                 Errors.TryGetValue(e.Source.SourceName, out int n);
                 Errors[e.Source.SourceName] = n + 1;
             }
