@@ -29,10 +29,10 @@ namespace RuneheimCore
             RhLog.Banner(gameObject);
             RhLogFilter.Rows();
 
-            string content = Path.Combine(Path.GetDirectoryName(Info.Location), "translations");
+            string translations = Path.Combine(Path.GetDirectoryName(Info.Location), "translations");
             // Folders must be registered before the first Active check. AddFolder also resets the
             // loaded language so a later folder is picked up.
-            RhLoc.AddFolder(content);
+            RhLoc.AddFolder(translations);
             RhLoc.Patch(new Harmony("welnelix.runeheimcore.loc"));
             gameObject.AddComponent<RhLocSweep>();
         }

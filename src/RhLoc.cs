@@ -205,9 +205,9 @@ namespace RuneheimCore
             var fit = t.GetPreferredValues(t.text, noWrap ? 0 : Mathf.Max(1, rect.width), 0);
             // A rect of 1 or less hasn't been laid out yet, so nothing is judged too big. The 0.5
             // allows for rounding.
-            bool tooWide = noWrap ? rect.width > 1 && fit.x > rect.width + .5f
+            bool tooBig = noWrap ? rect.width > 1 && fit.x > rect.width + .5f
                                   : rect.height > 1 && fit.y > rect.height + .5f;
-            if (!tooWide) return;
+            if (!tooBig) return;
 
             t.enableAutoSizing = true;
             t.fontSizeMax = baseSize;
@@ -271,7 +271,7 @@ namespace RuneheimCore
             int i = 0;
             // Skips to the next quote, then reads until an unescaped quote. Anything between
             // strings (commas, braces) is ignored.
-            System.Func<string> str = () =>
+            Func<string> str = () =>
             {
                 while (i < s.Length && s[i] != '"') i++;
                 i++;
@@ -346,24 +346,24 @@ namespace RuneheimCore
             string now = tmp != null ? tmp.text : legacy != null ? legacy.text : null;
             // Unchanged since the last check: one comparison and out.
             if (now == null || now == written) return;
-            string en = RhLoc.T(now);
+            string translated = RhLoc.T(now);
             // Holds the translated text, so this component's own write doesn't trigger it again
             // next frame.
-            written = en;
+            written = translated;
             // Untranslated text keeps its size untouched.
-            if (en == now) return;
+            if (translated == now) return;
             if (tmp != null)
             {
                 // Captured once, before any Fit, so later shrinking always starts from the label's
                 // own size. With auto-sizing on, that is its maximum.
                 if (baseSize < 0) baseSize = tmp.enableAutoSizing ? tmp.fontSizeMax : tmp.fontSize;
-                tmp.text = en;
+                tmp.text = translated;
                 RhLoc.Fit(tmp, baseSize);
             }
             else
             {
                 if (baseSize < 0) baseSize = legacy.resizeTextForBestFit ? legacy.resizeTextMaxSize : legacy.fontSize;
-                legacy.text = en;
+                legacy.text = translated;
                 RhLoc.Fit(legacy, (int)baseSize);
             }
         }
